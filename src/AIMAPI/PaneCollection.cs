@@ -1,0 +1,478 @@
+/*
+ * Runs the client side of a SOCKS5 handshake on a socket connected to a proxy. It offers the
+ * no-authentication and username/password methods and lets a dispatcher for the proxy's chosen
+ * method finish that step. It then sends a CONNECT request for a host name or an IPv4 endpoint and
+ * consumes the proxy's reply. BuildTemplate does this with blocking calls through Negotiate, while
+ * RebuildActivator does it as a chain of callbacks from OnConnect to OnReadLast. That chain shares
+ * ByteBufferSize as its receive buffer and BackupTask as the count of bytes received so far. The
+ * callback gets the exception from whichever step fails, or null once the reply is fully read.
+ */
+using System;
+using AIMAPI.Classes.WebProxy;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace AIMAPI
+{
+    /// <summary>
+    ///     Performs the SOCKS5 handshake with a proxy server.
+    /// </summary>
+    internal sealed class PaneCollection : ToolboxList
+    {
+    #region Private Variables
+
+        /// <summary>
+        /// Backing field for Password; the constructors default it to an empty string, so it is
+        /// never null.
+        /// </summary>
+        private string _name;
+        /// <summary>
+        /// Backing field for _state, the CONNECT request built by RebuildActivator and sent only
+        /// after authentication succeeds in OnAuthenticated.
+        /// </summary>
+        private byte[] _byteData;
+
+    #endregion
+
+    #region Public methods
+
+        /// <summary>
+        ///     Create a new instance of PaneCollection class.
+        /// </summary>
+        /// <param name="server">The socket connected to the proxy server.</param>
+        public PaneCollection(Socket server)
+            : this(server, "")
+        {
+        }
+
+        /// <summary>
+        ///     Create a new instance of PaneCollection class.
+        /// </summary>
+        /// <param name="server">The socket connected to the proxy server.</param>
+        /// <param name="username">The user name for the proxy server.</param>
+        public PaneCollection(Socket server, string username)
+            : this(server, username, "")
+        {
+        }
+
+        /// <summary>
+        ///     Create a new instance of PaneCollection class.
+        /// </summary>
+        /// <exception cref="ArgumentNullException">Thrown if the password is NULL.</exception>
+        /// <param name="server">The socket connected to the proxy server.</param>
+        /// <param name="username">The user name for the proxy server.</param>
+        /// <param name="password">The password for the proxy server.</param>
+        public PaneCollection(Socket server, string username, string password)
+            : base(server, username)
+        {
+            Password = password;
+        }
+
+    #endregion
+
+    #region Async Methods
+
+        private void Authenticate()
+        {
+            // Greeting: SOCKS version 5, two methods offered, 0 (no authentication) and 2
+            // (username/password).
+            var sent = ServerSocket.Send(new byte[] {5, 2, 0, 2});
+            var result = CopyToolbox(2);
+            // Byte 1 of the method reply is the method the proxy picked; 255 means it accepts
+            // neither offered method.
+            if (result[1] == 255) throw new AIMAPI.Classes.WebProxy.ProxyException("SocksWebProxy server is not supporting API connection method.");
+
+            BookmarkTree dispatcher;
+
+            // Method 0 gets a MenuItemResolver on the bare socket and method 2 gets a
+            // TreeNodeService carrying the stored user name and password; any other value does not
+            // match the offer and throws.
+            switch (result[1])
+            {
+                case 0:
+                    dispatcher = new MenuItemResolver(ServerSocket);
+                    break;
+                case 2:
+                    dispatcher = new TreeNodeService(ServerSocket, Username, Password);
+                    break;
+                default:
+                    throw new ProtocolViolationException();
+            }
+
+            dispatcher.ReplaceConfig();
+        }
+
+        private byte[] GetHostPortBytes(string hostname, int port)
+        {
+            if (hostname == null) throw new ArgumentNullException();
+            // The host name length has to fit in the single length byte at data[4], so 255 is the
+            // limit; ports outside 1..65535 are rejected before anything is sent.
+            if (port <= 0 || port > 65535 || hostname.Length > 255) throw new ArgumentException();
+
+            // Compose the connect request message
+            var data = new byte[7 + hostname.Length];
+            data[0] = 5; // SOCKS v5
+            data[1] = 1; // Connect
+            data[2] = 0; // Reserved
+            data[3] = 3; // DOMAINNAME
+            data[4] = (byte) hostname.Length; // hostname.Length
+            // ASCII encodes every char to exactly one byte, so copying hostname.Length bytes
+            // always fills the name slot.
+            Array.Copy(Encoding.ASCII.GetBytes(hostname), 0, data, 5, hostname.Length);
+            Array.Copy(ConvertFormat(port), 0, data, hostname.Length + 5, 2); // Port
+
+            return data;
+        }
+
+        private byte[] GetEndPointBytes(IPEndPoint endpoint)
+        {
+            if (endpoint == null) throw new ArgumentNullException();
+
+            // Compose the connect request message
+            var data = new byte[10];
+            data[0] = 5; // SOCKS version
+            data[1] = 1; // Connect
+            data[2] = 0; // Reserved
+            data[3] = 1; // IPV4
+            // IPAddress.Address throws for IPv6 addresses, so only IPv4 endpoints fit this fixed
+            // layout.
+            Array.Copy(ConvertFormat(endpoint.Address.Address), 0, data, 4, 4);
+            Array.Copy(ConvertFormat(endpoint.Port), 0, data, 8, 2);
+
+            return data;
+        }
+
+        public override void BuildTemplate(string hostname, int port)
+        {
+            Negotiate(GetHostPortBytes(hostname, port));
+        }
+
+        public override void BuildTemplate(IPEndPoint remoteEP)
+        {
+            Negotiate(GetEndPointBytes(remoteEP));
+        }
+
+        private void Negotiate(byte[] data)
+        {
+            // Method selection and any authentication must finish before the proxy accepts a
+            // CONNECT request.
+            Authenticate();
+
+            var sent = ServerSocket.Send(data);
+
+            // The first four reply bytes are version, reply code, reserved byte and address type.
+            var r1 = CopyToolbox(4);
+
+            // A nonzero reply code means the proxy refused the connect; the socket is closed and
+            // the code goes into the ProxyException.
+            if (r1[1] != 0)
+            {
+                ServerSocket.Close();
+                throw new AIMAPI.Classes.WebProxy.ProxyException(r1[1]);
+            }
+
+            // The bound-address tail is read only to empty it from the socket: IPv4 needs 4 + 2
+            // bytes, a domain needs its length byte then length + 2, and IPv6 needs 16 + 2 = 18.
+            switch (r1[3])
+            {
+                case 1:
+                    r1 = CopyToolbox(6);
+                    break;
+                case 3:
+                    var length = CopyToolbox(1)[0];
+                    r1 = CopyToolbox(length + 2);
+                    break;
+                case 4:
+                    r1 = CopyToolbox(18);
+                    break;
+                default:
+                    ServerSocket.Close();
+                    throw new ProtocolViolationException();
+            }
+        }
+
+        public override ActivityTree RebuildActivator(string hostname, int port, EditorType callback,
+            IPEndPoint relayEndPoint)
+        {
+            // rootUserData receives every outcome of the async chain: the exception from the
+            // failing step, or null on success.
+            rootUserData = callback;
+            // The request is built before connecting, so bad host or port arguments throw here
+            // synchronously instead of reaching the callback.
+            _state = GetHostPortBytes(hostname, port);
+            ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
+
+            Next = new ActivityTree();
+            return Next;
+        }
+
+        public override ActivityTree RebuildActivator(IPEndPoint destEP, EditorType callback,
+            IPEndPoint relayEndPoint)
+        {
+            rootUserData = callback;
+            _state = GetEndPointBytes(destEP);
+            ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
+
+            Next = new ActivityTree();
+            return Next;
+        }
+
+        private void OnConnect(IAsyncResult ar)
+        {
+            try
+            {
+                ServerSocket.EndConnect(ar);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                // Sends the same two-method greeting as the blocking path.
+                ServerSocket.BeginSend(new byte[] {5, 2, 0, 2}, 0, 4, SocketFlags.None, OnMethodSent, ServerSocket);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private void OnMethodSent(IAsyncResult ar)
+        {
+            try
+            {
+                ServerSocket.EndSend(ar);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                // BackupTask counts the bytes received so far, so it restarts at zero for each new
+                // buffer.
+                ByteBufferSize = new byte[1024];
+                BackupTask = 0;
+                ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length, SocketFlags.None, OnMethodReceive,
+                    ServerSocket);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private void OnMethodReceive(IAsyncResult ar)
+        {
+            try
+            {
+                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
+                // If the running total is still zero, the peer closed the connection before any
+                // reply byte arrived.
+                if (BackupTask <= 0) throw new SocketException();
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                // A short read is resumed at offset BackupTask until both method-reply bytes are
+                // present.
+                if (BackupTask < 2)
+                {
+                    ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask, SocketFlags.None, OnMethodReceive, ServerSocket);
+                }
+                else
+                {
+                    BookmarkTree dispatcher;
+
+                    // Unlike the blocking path, a refusal (255) or any unknown method is reported
+                    // as a SocketException through the callback rather than thrown.
+                    switch (ByteBufferSize[1])
+                    {
+                        case 0:
+                            dispatcher = new MenuItemResolver(ServerSocket);
+                            break;
+                        case 2:
+                            dispatcher = new TreeNodeService(ServerSocket, Username, Password);
+                            break;
+                        default:
+                            rootUserData(new SocketException());
+                            return;
+                    }
+
+                    // The dispatcher runs the method's step and then calls OnAuthenticated, with
+                    // null on success.
+                    dispatcher.UncheckConfig(new EditorType(OnAuthenticated));
+                }
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private void OnAuthenticated(Exception e)
+        {
+            if (e != null)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                ServerSocket.BeginSend(_state, 0, _state.Length, SocketFlags.None, OnSent, ServerSocket);
+            }
+            catch (Exception e1)
+            {
+                rootUserData(e1);
+                return;
+            }
+        }
+
+        private void OnSent(IAsyncResult ar)
+        {
+            try
+            {
+                var sent = ServerSocket.EndSend(ar);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                // Five bytes cover the four-byte reply header plus the first address byte, which
+                // for a domain reply is its length.
+                ByteBufferSize = new byte[5];
+                BackupTask = 0;
+                IAsyncResult result = ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length,
+                    SocketFlags.None, OnReceive, ServerSocket);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private void OnReceive(IAsyncResult ar)
+        {
+            try
+            {
+                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                if (BackupTask == ByteBufferSize.Length)
+                {
+                    // ProcessReply can throw ProtocolViolationException; the catch below passes it
+                    // to the callback.
+                    ProcessReply(ByteBufferSize);
+                }
+                else
+                {
+                    ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask, SocketFlags.None, OnReceive, ServerSocket);
+                }
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private void ProcessReply(byte[] result)
+        {
+            // One address byte is already read: IPv4 needs 4 - 1 + 2 = 5 more bytes, a domain of
+            // length result[4] needs result[4] + 2, and IPv6 needs 16 - 1 + 2 = 17.
+            switch (result[3])
+            {
+                case 1:
+                    ByteBufferSize = new byte[5];
+                    break;
+                case 3:
+                    ByteBufferSize = new byte[result[4] + 2];
+                    break;
+                case 4:
+                    ByteBufferSize = new byte[17];
+                    break;
+                default:
+                    throw new ProtocolViolationException();
+            }
+
+            BackupTask = 0;
+            IAsyncResult r1 = ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length, SocketFlags.None, OnReadLast,
+                ServerSocket);
+        }
+
+        private void OnReadLast(IAsyncResult ar)
+        {
+            try
+            {
+                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+
+            try
+            {
+                if (BackupTask == ByteBufferSize.Length)
+                {
+                    // A null argument tells the callback the whole reply was read.
+                    rootUserData(null);
+                }
+                else
+                {
+                    IAsyncResult result = ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask,
+                        SocketFlags.None, OnReadLast, ServerSocket);
+                }
+            }
+            catch (Exception e)
+            {
+                rootUserData(e);
+                return;
+            }
+        }
+
+        private string Password
+        {
+            get => _name;
+            set
+            {
+                // Null is rejected here, which is why the shorter constructors pass "" rather than
+                // null.
+                if (value == null) throw new ArgumentNullException();
+                _name = value;
+            }
+        }
+
+        private byte[] _state { get => _byteData; set => _byteData = value; }
+
+    #endregion
+    }
+}
