@@ -1,0 +1,40 @@
+/*
+ * An authentication method of a SOCKS5 handshake, run on the socket once the proxy has picked it.
+ * ReplaceConfig runs the method's exchange blocking; UncheckConfig runs the same exchange on a
+ * pool thread and calls back with null, or with the exception it threw.
+ */
+using System;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace AIMAPI
+{
+    internal abstract class BookmarkTree
+    {
+        protected BookmarkTree(Socket server)
+        {
+            Server = server;
+        }
+
+        protected Socket Server { get; }
+
+        public abstract void ReplaceConfig();
+
+        public void UncheckConfig(EditorType callback)
+        {
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                Exception error = null;
+                try
+                {
+                    ReplaceConfig();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                callback(error);
+            });
+        }
+    }
+}

@@ -1,0 +1,19 @@
+/*
+ * SOCKS5 method 0, no authentication: there is nothing to exchange.
+ */
+using System.Net.Sockets;
+
+namespace AIMAPI
+{
+    internal sealed class MenuItemResolver : BookmarkTree
+    {
+        public MenuItemResolver(Socket server)
+            : base(server)
+        {
+        }
+
+        public override void ReplaceConfig()
+        {
+        }
+    }
+}
