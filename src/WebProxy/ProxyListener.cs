@@ -96,8 +96,17 @@ namespace AIMAPI.Classes.WebProxy
                 using (var clientStream = new NetworkStream(client))
                 using (var serverStream = new NetworkStream(server))
                 {
-                    Task.WaitAny(Task.Run(() => clientStream.CopyTo(serverStream)),
-                        Task.Run(() => serverStream.CopyTo(clientStream)));
+                    var relays = new[]
+                    {
+                        Task.Run(() => clientStream.CopyTo(serverStream)),
+                        Task.Run(() => serverStream.CopyTo(clientStream))
+                    };
+                    Task.WaitAny(relays);
+                    // Shutting both sockets down ends the other copy, so they close with nothing
+                    // pending and the last bytes sent are not lost to a reset.
+                    client.Shutdown(SocketShutdown.Both);
+                    server.Shutdown(SocketShutdown.Both);
+                    Task.WaitAll(relays);
                 }
             }
             catch (Exception)
