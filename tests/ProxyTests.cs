@@ -150,7 +150,8 @@ namespace AIMAPI.Tests
             var done = new TaskCompletionSource<Exception>();
             new PaneCollection(socket, "user", "secret").RebuildActivator(new IPEndPoint(IPAddress.Loopback, port),
                 error => done.SetResult(error), new IPEndPoint(IPAddress.Loopback, socks));
-            Assert.Null(await done.Task);
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(done.Task.Result);
             socket.Send(new byte[] {43});
             Assert.Equal("+", await seen);
         }
