@@ -9,7 +9,7 @@ namespace AIMAPI.Classes.Parsers
     public class PageParser : ParserBase
     {
         public PageParser(string xml, CUSBNaming naming)
-            : base(xml, "PAGE", "VERSION", "ERRORS/ERROR", "CODE", "MSG")
+            : base(xml, "PAGE", "VERSION", "ERRORS/ERROR/CODE", "ERRORS/ERROR/MSG")
         {
         }
     }

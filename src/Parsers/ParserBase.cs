@@ -15,18 +15,17 @@ namespace AIMAPI.Classes.Parsers
 
         public ErrorMessage Error = new ErrorMessage();
 
-        protected ParserBase(string xml, string root, string version, string error, string code, string message)
+        protected ParserBase(string xml, string root, string version, string code, string message)
         {
             var xmldoc = new XmlDocument();
             xmldoc.LoadXml(xml);
             foreach (XmlNode node in xmldoc.GetElementsByTagName(root))
             {
                 _version = GetNode(node, version);
-                var errorNode = node.SelectSingleNode(error);
-                _errorcode = errorNode == null ? "" : GetNode(errorNode, code);
+                _errorcode = GetNode(node, code);
                 Error.IsError = _errorcode != "";
                 Error.Code = _errorcode;
-                Error.Message = errorNode == null ? "" : GetNode(errorNode, message);
+                Error.Message = GetNode(node, message);
             }
         }
 

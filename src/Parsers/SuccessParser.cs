@@ -7,7 +7,7 @@ namespace AIMAPI.Classes.Parsers
     public class SuccessParser : ParserBase
     {
         public SuccessParser(string xml)
-            : base(xml, "params", "version", "errors/error", "code", "msg")
+            : base(xml, "params", "version", "errors/error/code", "errors/error/msg")
         {
         }
     }
