@@ -29,7 +29,7 @@ namespace AIMAPI.Tests
                 "<EXCLUSIVE>disabled</EXCLUSIVE><CONTROLDLG>enabled</CONTROLDLG><V1_TXID>t1</V1_TXID>" +
                 "<V1_HEAD>h1</V1_HEAD><V2_TXID>t2</V2_TXID><V2_HEAD>h2</V2_HEAD><CTYPE>RDP</CTYPE>" +
                 "<AUDIO_TXID>a</AUDIO_TXID><USB_TXID>u</USB_TXID><SERIAL_TXID>s</SERIAL_TXID></CHANNEL>" +
-                "<CHANNEL><ID>c2</ID><ONLINE>true</ONLINE><VIEW>open</VIEW><CTYPE>other</CTYPE></CHANNEL></CHANNELS>"));
+                "<CHANNEL><ID>c2</ID><SENSITIVE>1</SENSITIVE><ONLINE>true</ONLINE><VIEW>open</VIEW><CTYPE>other</CTYPE></CHANNEL></CHANNELS>"));
 
             Assert.Equal(2, parser.Channels.Count);
             var first = parser.Channels[0];
@@ -38,12 +38,14 @@ namespace AIMAPI.Tests
                     first.Video1_Head, first.Video2_TXId, first.Video2_Head, first.Audio_TXId, first.USB_TXId,
                     first.Serial_TXId, first.APIVersion});
             Assert.True(first.ChannelOnline);
+            Assert.False(first.Sensitive);
             Assert.Equal(new[] {ViewType.Enabled, ViewType.Hidden, ViewType.Disabled, ViewType.Enabled},
                 new[] {first.ViewButton, first.SharedButton, first.ExclusiveButton, first.ControlButton});
             Assert.Equal(ChannelType.RDP, first.ChannelType);
 
             var second = parser.Channels[1];
             Assert.True(second.ChannelOnline);
+            Assert.True(second.Sensitive);
             Assert.Equal(ViewType.Disabled, second.ViewButton);
             Assert.Equal(ChannelType.ALIF, second.ChannelType);
         }

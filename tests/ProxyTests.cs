@@ -118,6 +118,7 @@ namespace AIMAPI.Tests
         public void BypassFollowsWhetherTheSocksServerListens()
         {
             var destination = new Uri("http://127.0.0.1/");
+            Assert.Equal(new Uri("http://localhost:8118/"), new SocksWebProxy().GetProxy(destination));
             var idle = new ProxyConfig {HttpPort = FreePort(), SocksPort = FreePort()};
             Assert.True(new SocksWebProxy(idle).IsBypassed(destination));
             Assert.False(new SocksWebProxy(idle, false).IsBypassed(destination));
@@ -166,6 +167,36 @@ namespace AIMAPI.Tests
             var refused = Assert.Throws<ProxyException>(() =>
                 new PaneCollection(Connected(socks), "user", "secret").BuildTemplate("127.0.0.1", FreePort()));
             Assert.EndsWith("code 5", refused.Message);
+
+            var done = new TaskCompletionSource<Exception>();
+            new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").RebuildActivator(
+                new IPEndPoint(IPAddress.Loopback, FreePort()), error => done.SetResult(error), new IPEndPoint(IPAddress.Loopback, socks));
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
+            Assert.EndsWith("code 5", Assert.IsType<ProxyException>(done.Task.Result).Message);
+        }
+
+        [Fact]
+        public void AsyncHandshakeReportsAReplyCutShort()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            Task.Run(() =>
+            {
+                using (var socket = proxy.AcceptSocket())
+                {
+                    var buffer = new byte[64];
+                    socket.Receive(buffer);
+                    socket.Send(new byte[] {5, 0});
+                    socket.Receive(buffer);
+                    socket.Send(new byte[] {5, 0, 0});
+                }
+                proxy.Stop();
+            });
+            var done = new TaskCompletionSource<Exception>();
+            new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
+                "example.org", 80, error => done.SetResult(error), (IPEndPoint) proxy.LocalEndpoint);
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
+            Assert.IsType<SocketException>(done.Task.Result);
         }
     }
 }

@@ -274,10 +274,11 @@ namespace AIMAPI
         {
             try
             {
-                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
-                // If the running total is still zero, the peer closed the connection before any
-                // reply byte arrived.
-                if (BackupTask <= 0) throw new SocketException();
+                var received = ServerSocket.EndReceive(ar);
+                // A receive of zero bytes means the peer closed the connection before the whole
+                // reply arrived.
+                if (received <= 0) throw new SocketException();
+                BackupTask = BackupTask + received;
             }
             catch (Exception e)
             {
@@ -375,7 +376,9 @@ namespace AIMAPI
         {
             try
             {
-                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
+                var received = ServerSocket.EndReceive(ar);
+                if (received <= 0) throw new SocketException();
+                BackupTask = BackupTask + received;
             }
             catch (Exception e)
             {
@@ -387,8 +390,8 @@ namespace AIMAPI
             {
                 if (BackupTask == ByteBufferSize.Length)
                 {
-                    // ProcessReply can throw ProtocolViolationException; the catch below passes it
-                    // to the callback.
+                    // ProcessReply can throw ProxyException or ProtocolViolationException; the catch
+                    // below passes it to the callback.
                     ProcessReply(ByteBufferSize);
                 }
                 else
@@ -405,6 +408,9 @@ namespace AIMAPI
 
         private void ProcessReply(byte[] result)
         {
+            // A nonzero reply code means the proxy refused the connect, as in the blocking path.
+            if (result[1] != 0) throw new AIMAPI.Classes.WebProxy.ProxyException(result[1]);
+
             // One address byte is already read: IPv4 needs 4 - 1 + 2 = 5 more bytes, a domain of
             // length result[4] needs result[4] + 2, and IPv6 needs 16 - 1 + 2 = 17.
             switch (result[3])
@@ -431,7 +437,9 @@ namespace AIMAPI
         {
             try
             {
-                BackupTask = BackupTask + ServerSocket.EndReceive(ar);
+                var received = ServerSocket.EndReceive(ar);
+                if (received <= 0) throw new SocketException();
+                BackupTask = BackupTask + received;
             }
             catch (Exception e)
             {

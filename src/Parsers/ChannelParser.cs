@@ -64,7 +64,7 @@ namespace AIMAPI.Classes.Parsers
                             channel.Audio_TXId = GetNode(node, "AUDIO_TXID");
                             channel.USB_TXId = GetNode(node, "USB_TXID");
                             channel.Serial_TXId = GetNode(node, "SERIAL_TXID");
-                            channel.Sensitive = Str2Bool(GetNode(node, "SERIAL_TXID"));
+                            channel.Sensitive = Str2Bool(GetNode(node, "SENSITIVE"));
                             channel.ControlButton = getViewType(GetNode(node, "CONTROLDLG"));
                             Channels.Add(channel);
                         }

@@ -45,9 +45,9 @@ namespace AIMAPI.Classes.WebProxy
         /// <param name="allowBypass">Allows the bypass</param>
         public SocksWebProxy(ProxyConfig config = null, bool allowBypass = true)
         {           
-            Config = config;
-            // config must be non-null here, because getAvailableServerWith reads its HttpPort.
-            ProxyListener server = getAvailableServerWith(config, allowBypass);            
+            // Without a configuration the default ports of ProxyConfig are used.
+            Config = config ?? new ProxyConfig();
+            ProxyListener server = getAvailableServerWith(Config, allowBypass);            
         }
 
         // Static object for thread safe locking so the only single proxy instance will be 
