@@ -16,9 +16,6 @@ namespace AIMAPI.Example
 {
     internal static class Program
     {
-        private const int HttpPort = 8118;
-        private const int SocksPort = 1080;
-
         /// <summary>
         /// The example's own CUSB naming; it fits stubs/replies/cusb.xml.
         /// </summary>
@@ -80,7 +77,8 @@ namespace AIMAPI.Example
 
         private static string Fetch(string url)
         {
-            var proxy = new SocksWebProxy(new ProxyConfig {HttpPort = HttpPort, SocksPort = SocksPort});
+            // ProxyConfig's default ports: HTTP 8118, SOCKS 1080.
+            var proxy = new SocksWebProxy();
             using (var client = new HttpClient(new HttpClientHandler {Proxy = proxy}))
                 return client.GetStringAsync(url).Result;
         }
