@@ -63,6 +63,17 @@ namespace AIMAPI.Tests
         }
 
         /// <summary>
+        /// Starts an asynchronous handshake and gives what it calls back with, within ten seconds.
+        /// </summary>
+        private static Exception Outcome(Action<EditorType> start)
+        {
+            var done = new TaskCompletionSource<Exception>();
+            start(error => done.SetResult(error));
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
+            return done.Task.Result;
+        }
+
+        /// <summary>
         /// A target on a free port that takes one connection, answers it and gives what it received.
         /// </summary>
         private static Task<string> Target(string answer, out int port)
@@ -148,11 +159,8 @@ namespace AIMAPI.Tests
 
             seen = Target("", out port);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            var done = new TaskCompletionSource<Exception>();
-            new PaneCollection(socket, "user", "secret").RebuildActivator(new IPEndPoint(IPAddress.Loopback, port),
-                error => done.SetResult(error), new IPEndPoint(IPAddress.Loopback, socks));
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Null(done.Task.Result);
+            Assert.Null(Outcome(callback => new PaneCollection(socket, "user", "secret").RebuildActivator(
+                new IPEndPoint(IPAddress.Loopback, port), callback, new IPEndPoint(IPAddress.Loopback, socks))));
             socket.Send(new byte[] {43});
             Assert.Equal("+", await seen);
         }
@@ -168,11 +176,10 @@ namespace AIMAPI.Tests
                 new PaneCollection(Connected(socks), "user", "secret").BuildTemplate("127.0.0.1", FreePort()));
             Assert.EndsWith("code 5", refused.Message);
 
-            var done = new TaskCompletionSource<Exception>();
-            new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").RebuildActivator(
-                new IPEndPoint(IPAddress.Loopback, FreePort()), error => done.SetResult(error), new IPEndPoint(IPAddress.Loopback, socks));
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
-            Assert.EndsWith("code 5", Assert.IsType<ProxyException>(done.Task.Result).Message);
+            var asyncRefused = Outcome(callback => new PaneCollection(
+                new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").RebuildActivator(
+                new IPEndPoint(IPAddress.Loopback, FreePort()), callback, new IPEndPoint(IPAddress.Loopback, socks)));
+            Assert.EndsWith("code 5", Assert.IsType<ProxyException>(asyncRefused).Message);
         }
 
         [Fact]
@@ -192,11 +199,9 @@ namespace AIMAPI.Tests
                 }
                 proxy.Stop();
             });
-            var done = new TaskCompletionSource<Exception>();
-            new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
-                "example.org", 80, error => done.SetResult(error), (IPEndPoint) proxy.LocalEndpoint);
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)));
-            Assert.IsType<SocketException>(done.Task.Result);
+            Assert.IsType<SocketException>(Outcome(callback =>
+                new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
+                    "example.org", 80, callback, (IPEndPoint) proxy.LocalEndpoint)));
         }
     }
 }
