@@ -1,6 +1,6 @@
 /*
  * Job J7 against Debian's microsocks, which each test starts on a free loopback port and the class
- * ends: SocksWebProxy and its ProxyListener, and the PaneCollection handshake beneath them. The
+ * ends: SocksWebProxy and its ProxyListener, and the Socks5Handler handshake beneath them. The
  * tests share one class, so they run one at a time over SocksWebProxy's static state.
  */
 using System;
@@ -65,7 +65,7 @@ namespace AIMAPI.Tests
         /// <summary>
         /// Starts an asynchronous handshake and gives what it calls back with, within ten seconds.
         /// </summary>
-        private static Exception Outcome(Action<EditorType> start)
+        private static Exception Outcome(Action<HandshakeCallback> start)
         {
             var done = new TaskCompletionSource<Exception>();
             start(error => done.SetResult(error));
@@ -153,13 +153,13 @@ namespace AIMAPI.Tests
             var socks = StartSocks("-u user -P secret");
             var seen = Target("", out var port);
             var socket = Connected(socks);
-            new PaneCollection(socket, "user", "secret").BuildTemplate("127.0.0.1", port);
+            new Socks5Handler(socket, "user", "secret").BuildTemplate("127.0.0.1", port);
             socket.Send(new byte[] {42});
             Assert.Equal("*", await seen);
 
             seen = Target("", out port);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            Assert.Null(Outcome(callback => new PaneCollection(socket, "user", "secret").RebuildActivator(
+            Assert.Null(Outcome(callback => new Socks5Handler(socket, "user", "secret").RebuildActivator(
                 new IPEndPoint(IPAddress.Loopback, port), callback, new IPEndPoint(IPAddress.Loopback, socks))));
             socket.Send(new byte[] {43});
             Assert.Equal("+", await seen);
@@ -170,13 +170,13 @@ namespace AIMAPI.Tests
         {
             var socks = StartSocks("-u user -P secret");
             Assert.Throws<ProxyException>(() =>
-                new PaneCollection(Connected(socks), "user", "wrong").BuildTemplate("127.0.0.1", 80));
+                new Socks5Handler(Connected(socks), "user", "wrong").BuildTemplate("127.0.0.1", 80));
 
             var refused = Assert.Throws<ProxyException>(() =>
-                new PaneCollection(Connected(socks), "user", "secret").BuildTemplate("127.0.0.1", FreePort()));
+                new Socks5Handler(Connected(socks), "user", "secret").BuildTemplate("127.0.0.1", FreePort()));
             Assert.EndsWith("code 5", refused.Message);
 
-            var asyncRefused = Outcome(callback => new PaneCollection(
+            var asyncRefused = Outcome(callback => new Socks5Handler(
                 new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").RebuildActivator(
                 new IPEndPoint(IPAddress.Loopback, FreePort()), callback, new IPEndPoint(IPAddress.Loopback, socks)));
             Assert.EndsWith("code 5", Assert.IsType<ProxyException>(asyncRefused).Message);
@@ -200,7 +200,7 @@ namespace AIMAPI.Tests
                 proxy.Stop();
             });
             Assert.IsType<SocketException>(Outcome(callback =>
-                new PaneCollection(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
+                new Socks5Handler(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
                     "example.org", 80, callback, (IPEndPoint) proxy.LocalEndpoint)));
         }
     }

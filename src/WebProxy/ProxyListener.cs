@@ -1,7 +1,7 @@
 /*
  * The HTTP proxy that a SocksWebProxy points its clients at. It listens on 127.0.0.1:Port and
  * serves each client on a background thread. Every target is reached through the SOCKS server on
- * 127.0.0.1:SocksPort by a PaneCollection handshake. A CONNECT request is answered 200 and then
+ * 127.0.0.1:SocksPort by a Socks5Handler handshake. A CONNECT request is answered 200 and then
  * tunnelled; an absolute-form request goes on in origin-form with Connection: close. Bytes are then
  * relayed both ways until one side closes. A failed handshake is answered 502.
  */
@@ -58,7 +58,7 @@ namespace AIMAPI.Classes.WebProxy
                 // The head is read a byte at a time, so any body stays in the socket for the relay.
                 var head = "";
                 while (!head.EndsWith("\r\n\r\n", StringComparison.Ordinal))
-                    head += (char) ToolboxList.CopyToolbox(client, 1)[0];
+                    head += (char) SocksHandler.CopyToolbox(client, 1)[0];
                 var lines = head.Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
                 var request = lines[0].Split(' ');
                 var connect = request[0] == "CONNECT";
@@ -67,7 +67,7 @@ namespace AIMAPI.Classes.WebProxy
                 try
                 {
                     server.Connect(IPAddress.Loopback, _config.SocksPort);
-                    new PaneCollection(server).BuildTemplate(target.DnsSafeHost, target.Port);
+                    new Socks5Handler(server).BuildTemplate(target.DnsSafeHost, target.Port);
                 }
                 catch (Exception)
                 {

@@ -18,7 +18,7 @@ namespace AIMAPI
     /// <summary>
     ///     Performs the SOCKS5 handshake with a proxy server.
     /// </summary>
-    internal sealed class PaneCollection : ToolboxList
+    internal sealed class Socks5Handler : SocksHandler
     {
     #region Private Variables
 
@@ -38,32 +38,32 @@ namespace AIMAPI
     #region Public methods
 
         /// <summary>
-        ///     Create a new instance of PaneCollection class.
+        ///     Create a new instance of Socks5Handler class.
         /// </summary>
         /// <param name="server">The socket connected to the proxy server.</param>
-        public PaneCollection(Socket server)
+        public Socks5Handler(Socket server)
             : this(server, "")
         {
         }
 
         /// <summary>
-        ///     Create a new instance of PaneCollection class.
+        ///     Create a new instance of Socks5Handler class.
         /// </summary>
         /// <param name="server">The socket connected to the proxy server.</param>
         /// <param name="username">The user name for the proxy server.</param>
-        public PaneCollection(Socket server, string username)
+        public Socks5Handler(Socket server, string username)
             : this(server, username, "")
         {
         }
 
         /// <summary>
-        ///     Create a new instance of PaneCollection class.
+        ///     Create a new instance of Socks5Handler class.
         /// </summary>
         /// <exception cref="ArgumentNullException">Thrown if the password is NULL.</exception>
         /// <param name="server">The socket connected to the proxy server.</param>
         /// <param name="username">The user name for the proxy server.</param>
         /// <param name="password">The password for the proxy server.</param>
-        public PaneCollection(Socket server, string username, string password)
+        public Socks5Handler(Socket server, string username, string password)
             : base(server, username)
         {
             Password = password;
@@ -83,18 +83,18 @@ namespace AIMAPI
             // neither offered method.
             if (result[1] == 255) throw new AIMAPI.Classes.WebProxy.ProxyException("SocksWebProxy server is not supporting API connection method.");
 
-            BookmarkTree dispatcher;
+            AuthMethod dispatcher;
 
-            // Method 0 gets a MenuItemResolver on the bare socket and method 2 gets a
-            // TreeNodeService carrying the stored user name and password; any other value does not
+            // Method 0 gets an AuthNone on the bare socket and method 2 gets a
+            // AuthUserPass carrying the stored user name and password; any other value does not
             // match the offer and throws.
             switch (result[1])
             {
                 case 0:
-                    dispatcher = new MenuItemResolver(ServerSocket);
+                    dispatcher = new AuthNone(ServerSocket);
                     break;
                 case 2:
-                    dispatcher = new TreeNodeService(ServerSocket, Username, Password);
+                    dispatcher = new AuthUserPass(ServerSocket, Username, Password);
                     break;
                 default:
                     throw new ProtocolViolationException();
@@ -192,7 +192,7 @@ namespace AIMAPI
             }
         }
 
-        public override ActivityTree RebuildActivator(string hostname, int port, EditorType callback,
+        public override AsyncHandshakeResult RebuildActivator(string hostname, int port, HandshakeCallback callback,
             IPEndPoint relayEndPoint)
         {
             // rootUserData receives every outcome of the async chain: the exception from the
@@ -203,18 +203,18 @@ namespace AIMAPI
             _state = GetHostPortBytes(hostname, port);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
-            Next = new ActivityTree();
+            Next = new AsyncHandshakeResult();
             return Next;
         }
 
-        public override ActivityTree RebuildActivator(IPEndPoint destEP, EditorType callback,
+        public override AsyncHandshakeResult RebuildActivator(IPEndPoint destEP, HandshakeCallback callback,
             IPEndPoint relayEndPoint)
         {
             rootUserData = callback;
             _state = GetEndPointBytes(destEP);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
-            Next = new ActivityTree();
+            Next = new AsyncHandshakeResult();
             return Next;
         }
 
@@ -296,17 +296,17 @@ namespace AIMAPI
                 }
                 else
                 {
-                    BookmarkTree dispatcher;
+                    AuthMethod dispatcher;
 
                     // Unlike the blocking path, a refusal (255) or any unknown method is reported
                     // as a SocketException through the callback rather than thrown.
                     switch (ByteBufferSize[1])
                     {
                         case 0:
-                            dispatcher = new MenuItemResolver(ServerSocket);
+                            dispatcher = new AuthNone(ServerSocket);
                             break;
                         case 2:
-                            dispatcher = new TreeNodeService(ServerSocket, Username, Password);
+                            dispatcher = new AuthUserPass(ServerSocket, Username, Password);
                             break;
                         default:
                             rootUserData(new SocketException());
@@ -315,7 +315,7 @@ namespace AIMAPI
 
                     // The dispatcher runs the method's step and then calls OnAuthenticated, with
                     // null on success.
-                    dispatcher.UncheckConfig(new EditorType(OnAuthenticated));
+                    dispatcher.UncheckConfig(new HandshakeCallback(OnAuthenticated));
                 }
             }
             catch (Exception e)

@@ -13,23 +13,23 @@ namespace AIMAPI
     /// <summary>
     /// Receives the outcome of an asynchronous handshake step: null on success, else the exception.
     /// </summary>
-    internal delegate void EditorType(Exception error);
+    internal delegate void HandshakeCallback(Exception error);
 
     /// <summary>
     /// What an asynchronous handshake hands back to its starter while it runs.
     /// </summary>
-    internal sealed class ActivityTree
+    internal sealed class AsyncHandshakeResult
     {
     }
 
-    internal abstract class ToolboxList
+    internal abstract class SocksHandler
     {
-        protected EditorType rootUserData;
-        protected ActivityTree Next;
+        protected HandshakeCallback rootUserData;
+        protected AsyncHandshakeResult Next;
         protected byte[] ByteBufferSize;
         protected int BackupTask;
 
-        protected ToolboxList(Socket server, string username)
+        protected SocksHandler(Socket server, string username)
         {
             ServerSocket = server;
             Username = username;
@@ -43,10 +43,10 @@ namespace AIMAPI
 
         public abstract void BuildTemplate(IPEndPoint remoteEP);
 
-        public abstract ActivityTree RebuildActivator(string hostname, int port, EditorType callback,
+        public abstract AsyncHandshakeResult RebuildActivator(string hostname, int port, HandshakeCallback callback,
             IPEndPoint relayEndPoint);
 
-        public abstract ActivityTree RebuildActivator(IPEndPoint destEP, EditorType callback,
+        public abstract AsyncHandshakeResult RebuildActivator(IPEndPoint destEP, HandshakeCallback callback,
             IPEndPoint relayEndPoint);
 
         protected byte[] CopyToolbox(int count)

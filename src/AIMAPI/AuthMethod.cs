@@ -9,9 +9,9 @@ using System.Threading;
 
 namespace AIMAPI
 {
-    internal abstract class BookmarkTree
+    internal abstract class AuthMethod
     {
-        protected BookmarkTree(Socket server)
+        protected AuthMethod(Socket server)
         {
             Server = server;
         }
@@ -20,7 +20,7 @@ namespace AIMAPI
 
         public abstract void ReplaceConfig();
 
-        public void UncheckConfig(EditorType callback)
+        public void UncheckConfig(HandshakeCallback callback)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {

@@ -5,9 +5,9 @@ using System.Net.Sockets;
 
 namespace AIMAPI
 {
-    internal sealed class MenuItemResolver : BookmarkTree
+    internal sealed class AuthNone : AuthMethod
     {
-        public MenuItemResolver(Socket server)
+        public AuthNone(Socket server)
             : base(server)
         {
         }

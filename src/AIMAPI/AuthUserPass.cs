@@ -10,12 +10,12 @@ using AIMAPI.Classes.WebProxy;
 
 namespace AIMAPI
 {
-    internal sealed class TreeNodeService : BookmarkTree
+    internal sealed class AuthUserPass : AuthMethod
     {
         private readonly string _username;
         private readonly string _password;
 
-        public TreeNodeService(Socket server, string username, string password)
+        public AuthUserPass(Socket server, string username, string password)
             : base(server)
         {
             _username = username;
@@ -34,7 +34,7 @@ namespace AIMAPI
             Array.Copy(pass, 0, data, 3 + user.Length, pass.Length);
             Server.Send(data);
 
-            var reply = ToolboxList.CopyToolbox(Server, 2);
+            var reply = SocksHandler.CopyToolbox(Server, 2);
             if (reply[1] != 0) throw new ProxyException("[SocksWebProxy] The proxy refused the user name or password.");
         }
     }
