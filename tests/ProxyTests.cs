@@ -153,13 +153,13 @@ namespace AIMAPI.Tests
             var socks = StartSocks("-u user -P secret");
             var seen = Target("", out var port);
             var socket = Connected(socks);
-            new Socks5Handler(socket, "user", "secret").BuildTemplate("127.0.0.1", port);
+            new Socks5Handler(socket, "user", "secret").Negotiate("127.0.0.1", port);
             socket.Send(new byte[] {42});
             Assert.Equal("*", await seen);
 
             seen = Target("", out port);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            Assert.Null(Outcome(callback => new Socks5Handler(socket, "user", "secret").RebuildActivator(
+            Assert.Null(Outcome(callback => new Socks5Handler(socket, "user", "secret").BeginNegotiate(
                 new IPEndPoint(IPAddress.Loopback, port), callback, new IPEndPoint(IPAddress.Loopback, socks))));
             socket.Send(new byte[] {43});
             Assert.Equal("+", await seen);
@@ -170,14 +170,14 @@ namespace AIMAPI.Tests
         {
             var socks = StartSocks("-u user -P secret");
             Assert.Throws<ProxyException>(() =>
-                new Socks5Handler(Connected(socks), "user", "wrong").BuildTemplate("127.0.0.1", 80));
+                new Socks5Handler(Connected(socks), "user", "wrong").Negotiate("127.0.0.1", 80));
 
             var refused = Assert.Throws<ProxyException>(() =>
-                new Socks5Handler(Connected(socks), "user", "secret").BuildTemplate("127.0.0.1", FreePort()));
+                new Socks5Handler(Connected(socks), "user", "secret").Negotiate("127.0.0.1", FreePort()));
             Assert.EndsWith("code 5", refused.Message);
 
             var asyncRefused = Outcome(callback => new Socks5Handler(
-                new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").RebuildActivator(
+                new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), "user", "secret").BeginNegotiate(
                 new IPEndPoint(IPAddress.Loopback, FreePort()), callback, new IPEndPoint(IPAddress.Loopback, socks)));
             Assert.EndsWith("code 5", Assert.IsType<ProxyException>(asyncRefused).Message);
         }
@@ -200,7 +200,7 @@ namespace AIMAPI.Tests
                 proxy.Stop();
             });
             Assert.IsType<SocketException>(Outcome(callback =>
-                new Socks5Handler(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).RebuildActivator(
+                new Socks5Handler(new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)).BeginNegotiate(
                     "example.org", 80, callback, (IPEndPoint) proxy.LocalEndpoint)));
         }
     }

@@ -1,6 +1,6 @@
 /*
  * An authentication method of a SOCKS5 handshake, run on the socket once the proxy has picked it.
- * ReplaceConfig runs the method's exchange blocking; UncheckConfig runs the same exchange on a
+ * Authenticate runs the method's exchange blocking; BeginAuthenticate runs the same exchange on a
  * pool thread and calls back with null, or with the exception it threw.
  */
 using System;
@@ -18,16 +18,16 @@ namespace AIMAPI
 
         protected Socket Server { get; }
 
-        public abstract void ReplaceConfig();
+        public abstract void Authenticate();
 
-        public void UncheckConfig(HandshakeCallback callback)
+        public void BeginAuthenticate(HandshakeCallback callback)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
                 Exception error = null;
                 try
                 {
-                    ReplaceConfig();
+                    Authenticate();
                 }
                 catch (Exception e)
                 {

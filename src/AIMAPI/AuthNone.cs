@@ -12,7 +12,7 @@ namespace AIMAPI
         {
         }
 
-        public override void ReplaceConfig()
+        public override void Authenticate()
         {
         }
     }

@@ -22,7 +22,7 @@ namespace AIMAPI
             _password = password;
         }
 
-        public override void ReplaceConfig()
+        public override void Authenticate()
         {
             var user = Encoding.ASCII.GetBytes(_username);
             var pass = Encoding.ASCII.GetBytes(_password);
@@ -34,7 +34,7 @@ namespace AIMAPI
             Array.Copy(pass, 0, data, 3 + user.Length, pass.Length);
             Server.Send(data);
 
-            var reply = SocksHandler.CopyToolbox(Server, 2);
+            var reply = SocksHandler.ReadBytes(Server, 2);
             if (reply[1] != 0) throw new ProxyException("[SocksWebProxy] The proxy refused the user name or password.");
         }
     }

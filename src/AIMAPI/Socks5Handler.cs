@@ -2,10 +2,11 @@
  * Runs the client side of a SOCKS5 handshake on a socket connected to a proxy. It offers the
  * no-authentication and username/password methods and lets a dispatcher for the proxy's chosen
  * method finish that step. It then sends a CONNECT request for a host name or an IPv4 endpoint and
- * consumes the proxy's reply. BuildTemplate does this with blocking calls through Negotiate, while
- * RebuildActivator does it as a chain of callbacks from OnConnect to OnReadLast. That chain shares
- * ByteBufferSize as its receive buffer and BackupTask as the count of bytes received so far. The
- * callback gets the exception from whichever step fails, or null once the reply is fully read.
+ * consumes the proxy's reply. Negotiate does this with blocking calls through Negotiate(byte[]),
+ * while BeginNegotiate does it as a chain of callbacks from OnConnect to OnReadLast. That chain
+ * shares ReceiveBuffer as its receive buffer and BytesReceived as the count of bytes received so
+ * far. The callback gets the exception from whichever step fails, or null once the reply is fully
+ * read.
  */
 using System;
 using AIMAPI.Classes.WebProxy;
@@ -28,7 +29,7 @@ namespace AIMAPI
         /// </summary>
         private string _name;
         /// <summary>
-        /// Backing field for _state, the CONNECT request built by RebuildActivator and sent only
+        /// Backing field for _state, the CONNECT request built by BeginNegotiate and sent only
         /// after authentication succeeds in OnAuthenticated.
         /// </summary>
         private byte[] _byteData;
@@ -78,7 +79,7 @@ namespace AIMAPI
             // Greeting: SOCKS version 5, two methods offered, 0 (no authentication) and 2
             // (username/password).
             var sent = ServerSocket.Send(new byte[] {5, 2, 0, 2});
-            var result = CopyToolbox(2);
+            var result = ReadBytes(2);
             // Byte 1 of the method reply is the method the proxy picked; 255 means it accepts
             // neither offered method.
             if (result[1] == 255) throw new AIMAPI.Classes.WebProxy.ProxyException("SocksWebProxy server is not supporting API connection method.");
@@ -100,7 +101,7 @@ namespace AIMAPI
                     throw new ProtocolViolationException();
             }
 
-            dispatcher.ReplaceConfig();
+            dispatcher.Authenticate();
         }
 
         private byte[] GetHostPortBytes(string hostname, int port)
@@ -120,7 +121,7 @@ namespace AIMAPI
             // ASCII encodes every char to exactly one byte, so copying hostname.Length bytes
             // always fills the name slot.
             Array.Copy(Encoding.ASCII.GetBytes(hostname), 0, data, 5, hostname.Length);
-            Array.Copy(ConvertFormat(port), 0, data, hostname.Length + 5, 2); // Port
+            Array.Copy(PortToBytes(port), 0, data, hostname.Length + 5, 2); // Port
 
             return data;
         }
@@ -137,18 +138,18 @@ namespace AIMAPI
             data[3] = 1; // IPV4
             // IPAddress.Address throws for IPv6 addresses, so only IPv4 endpoints fit this fixed
             // layout.
-            Array.Copy(ConvertFormat(endpoint.Address.Address), 0, data, 4, 4);
-            Array.Copy(ConvertFormat(endpoint.Port), 0, data, 8, 2);
+            Array.Copy(AddressToBytes(endpoint.Address.Address), 0, data, 4, 4);
+            Array.Copy(PortToBytes(endpoint.Port), 0, data, 8, 2);
 
             return data;
         }
 
-        public override void BuildTemplate(string hostname, int port)
+        public override void Negotiate(string hostname, int port)
         {
             Negotiate(GetHostPortBytes(hostname, port));
         }
 
-        public override void BuildTemplate(IPEndPoint remoteEP)
+        public override void Negotiate(IPEndPoint remoteEP)
         {
             Negotiate(GetEndPointBytes(remoteEP));
         }
@@ -162,7 +163,7 @@ namespace AIMAPI
             var sent = ServerSocket.Send(data);
 
             // The first four reply bytes are version, reply code, reserved byte and address type.
-            var r1 = CopyToolbox(4);
+            var r1 = ReadBytes(4);
 
             // A nonzero reply code means the proxy refused the connect; the socket is closed and
             // the code goes into the ProxyException.
@@ -177,14 +178,14 @@ namespace AIMAPI
             switch (r1[3])
             {
                 case 1:
-                    r1 = CopyToolbox(6);
+                    r1 = ReadBytes(6);
                     break;
                 case 3:
-                    var length = CopyToolbox(1)[0];
-                    r1 = CopyToolbox(length + 2);
+                    var length = ReadBytes(1)[0];
+                    r1 = ReadBytes(length + 2);
                     break;
                 case 4:
-                    r1 = CopyToolbox(18);
+                    r1 = ReadBytes(18);
                     break;
                 default:
                     ServerSocket.Close();
@@ -192,30 +193,30 @@ namespace AIMAPI
             }
         }
 
-        public override AsyncHandshakeResult RebuildActivator(string hostname, int port, HandshakeCallback callback,
+        public override AsyncHandshakeResult BeginNegotiate(string hostname, int port, HandshakeCallback callback,
             IPEndPoint relayEndPoint)
         {
-            // rootUserData receives every outcome of the async chain: the exception from the
+            // Callback receives every outcome of the async chain: the exception from the
             // failing step, or null on success.
-            rootUserData = callback;
+            Callback = callback;
             // The request is built before connecting, so bad host or port arguments throw here
             // synchronously instead of reaching the callback.
             _state = GetHostPortBytes(hostname, port);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
-            Next = new AsyncHandshakeResult();
-            return Next;
+            AsyncResult = new AsyncHandshakeResult();
+            return AsyncResult;
         }
 
-        public override AsyncHandshakeResult RebuildActivator(IPEndPoint destEP, HandshakeCallback callback,
+        public override AsyncHandshakeResult BeginNegotiate(IPEndPoint destEP, HandshakeCallback callback,
             IPEndPoint relayEndPoint)
         {
-            rootUserData = callback;
+            Callback = callback;
             _state = GetEndPointBytes(destEP);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
-            Next = new AsyncHandshakeResult();
-            return Next;
+            AsyncResult = new AsyncHandshakeResult();
+            return AsyncResult;
         }
 
         private void OnConnect(IAsyncResult ar)
@@ -226,7 +227,7 @@ namespace AIMAPI
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
@@ -237,7 +238,7 @@ namespace AIMAPI
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }
@@ -250,22 +251,22 @@ namespace AIMAPI
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
             try
             {
-                // BackupTask counts the bytes received so far, so it restarts at zero for each new
+                // BytesReceived counts the bytes received so far, so it restarts at zero for each new
                 // buffer.
-                ByteBufferSize = new byte[1024];
-                BackupTask = 0;
-                ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length, SocketFlags.None, OnMethodReceive,
+                ReceiveBuffer = new byte[1024];
+                BytesReceived = 0;
+                ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, SocketFlags.None, OnMethodReceive,
                     ServerSocket);
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }
@@ -278,21 +279,21 @@ namespace AIMAPI
                 // A receive of zero bytes means the peer closed the connection before the whole
                 // reply arrived.
                 if (received <= 0) throw new SocketException();
-                BackupTask = BackupTask + received;
+                BytesReceived = BytesReceived + received;
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
             try
             {
-                // A short read is resumed at offset BackupTask until both method-reply bytes are
+                // A short read is resumed at offset BytesReceived until both method-reply bytes are
                 // present.
-                if (BackupTask < 2)
+                if (BytesReceived < 2)
                 {
-                    ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask, SocketFlags.None, OnMethodReceive, ServerSocket);
+                    ServerSocket.BeginReceive(ReceiveBuffer, BytesReceived, ReceiveBuffer.Length - BytesReceived, SocketFlags.None, OnMethodReceive, ServerSocket);
                 }
                 else
                 {
@@ -300,7 +301,7 @@ namespace AIMAPI
 
                     // Unlike the blocking path, a refusal (255) or any unknown method is reported
                     // as a SocketException through the callback rather than thrown.
-                    switch (ByteBufferSize[1])
+                    switch (ReceiveBuffer[1])
                     {
                         case 0:
                             dispatcher = new AuthNone(ServerSocket);
@@ -309,18 +310,18 @@ namespace AIMAPI
                             dispatcher = new AuthUserPass(ServerSocket, Username, Password);
                             break;
                         default:
-                            rootUserData(new SocketException());
+                            Callback(new SocketException());
                             return;
                     }
 
                     // The dispatcher runs the method's step and then calls OnAuthenticated, with
                     // null on success.
-                    dispatcher.UncheckConfig(new HandshakeCallback(OnAuthenticated));
+                    dispatcher.BeginAuthenticate(new HandshakeCallback(OnAuthenticated));
                 }
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }
@@ -329,7 +330,7 @@ namespace AIMAPI
         {
             if (e != null)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
@@ -339,7 +340,7 @@ namespace AIMAPI
             }
             catch (Exception e1)
             {
-                rootUserData(e1);
+                Callback(e1);
                 return;
             }
         }
@@ -352,7 +353,7 @@ namespace AIMAPI
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
@@ -360,14 +361,14 @@ namespace AIMAPI
             {
                 // Five bytes cover the four-byte reply header plus the first address byte, which
                 // for a domain reply is its length.
-                ByteBufferSize = new byte[5];
-                BackupTask = 0;
-                IAsyncResult result = ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length,
+                ReceiveBuffer = new byte[5];
+                BytesReceived = 0;
+                IAsyncResult result = ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length,
                     SocketFlags.None, OnReceive, ServerSocket);
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }
@@ -378,30 +379,30 @@ namespace AIMAPI
             {
                 var received = ServerSocket.EndReceive(ar);
                 if (received <= 0) throw new SocketException();
-                BackupTask = BackupTask + received;
+                BytesReceived = BytesReceived + received;
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
             try
             {
-                if (BackupTask == ByteBufferSize.Length)
+                if (BytesReceived == ReceiveBuffer.Length)
                 {
                     // ProcessReply can throw ProxyException or ProtocolViolationException; the catch
                     // below passes it to the callback.
-                    ProcessReply(ByteBufferSize);
+                    ProcessReply(ReceiveBuffer);
                 }
                 else
                 {
-                    ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask, SocketFlags.None, OnReceive, ServerSocket);
+                    ServerSocket.BeginReceive(ReceiveBuffer, BytesReceived, ReceiveBuffer.Length - BytesReceived, SocketFlags.None, OnReceive, ServerSocket);
                 }
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }
@@ -416,20 +417,20 @@ namespace AIMAPI
             switch (result[3])
             {
                 case 1:
-                    ByteBufferSize = new byte[5];
+                    ReceiveBuffer = new byte[5];
                     break;
                 case 3:
-                    ByteBufferSize = new byte[result[4] + 2];
+                    ReceiveBuffer = new byte[result[4] + 2];
                     break;
                 case 4:
-                    ByteBufferSize = new byte[17];
+                    ReceiveBuffer = new byte[17];
                     break;
                 default:
                     throw new ProtocolViolationException();
             }
 
-            BackupTask = 0;
-            IAsyncResult r1 = ServerSocket.BeginReceive(ByteBufferSize, 0, ByteBufferSize.Length, SocketFlags.None, OnReadLast,
+            BytesReceived = 0;
+            IAsyncResult r1 = ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, SocketFlags.None, OnReadLast,
                 ServerSocket);
         }
 
@@ -439,30 +440,30 @@ namespace AIMAPI
             {
                 var received = ServerSocket.EndReceive(ar);
                 if (received <= 0) throw new SocketException();
-                BackupTask = BackupTask + received;
+                BytesReceived = BytesReceived + received;
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
 
             try
             {
-                if (BackupTask == ByteBufferSize.Length)
+                if (BytesReceived == ReceiveBuffer.Length)
                 {
                     // A null argument tells the callback the whole reply was read.
-                    rootUserData(null);
+                    Callback(null);
                 }
                 else
                 {
-                    IAsyncResult result = ServerSocket.BeginReceive(ByteBufferSize, BackupTask, ByteBufferSize.Length - BackupTask,
+                    IAsyncResult result = ServerSocket.BeginReceive(ReceiveBuffer, BytesReceived, ReceiveBuffer.Length - BytesReceived,
                         SocketFlags.None, OnReadLast, ServerSocket);
                 }
             }
             catch (Exception e)
             {
-                rootUserData(e);
+                Callback(e);
                 return;
             }
         }

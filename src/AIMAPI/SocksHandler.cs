@@ -1,8 +1,8 @@
 /*
  * The base of a SOCKS handshake on a socket connected to a proxy. It keeps the socket and user name,
  * the state that the asynchronous handshake shares between its callbacks, and the byte helpers:
- * CopyToolbox reads an exact count of bytes, and ConvertFormat lays out ports and IPv4 addresses
- * as the protocol sends them.
+ * ReadBytes reads an exact count of bytes, and PortToBytes and AddressToBytes lay out ports and
+ * IPv4 addresses as the protocol sends them.
  */
 using System;
 using System.Net;
@@ -24,10 +24,10 @@ namespace AIMAPI
 
     internal abstract class SocksHandler
     {
-        protected HandshakeCallback rootUserData;
-        protected AsyncHandshakeResult Next;
-        protected byte[] ByteBufferSize;
-        protected int BackupTask;
+        protected HandshakeCallback Callback;
+        protected AsyncHandshakeResult AsyncResult;
+        protected byte[] ReceiveBuffer;
+        protected int BytesReceived;
 
         protected SocksHandler(Socket server, string username)
         {
@@ -39,25 +39,25 @@ namespace AIMAPI
 
         protected string Username { get; }
 
-        public abstract void BuildTemplate(string hostname, int port);
+        public abstract void Negotiate(string hostname, int port);
 
-        public abstract void BuildTemplate(IPEndPoint remoteEP);
+        public abstract void Negotiate(IPEndPoint remoteEP);
 
-        public abstract AsyncHandshakeResult RebuildActivator(string hostname, int port, HandshakeCallback callback,
+        public abstract AsyncHandshakeResult BeginNegotiate(string hostname, int port, HandshakeCallback callback,
             IPEndPoint relayEndPoint);
 
-        public abstract AsyncHandshakeResult RebuildActivator(IPEndPoint destEP, HandshakeCallback callback,
+        public abstract AsyncHandshakeResult BeginNegotiate(IPEndPoint destEP, HandshakeCallback callback,
             IPEndPoint relayEndPoint);
 
-        protected byte[] CopyToolbox(int count)
+        protected byte[] ReadBytes(int count)
         {
-            return CopyToolbox(ServerSocket, count);
+            return ReadBytes(ServerSocket, count);
         }
 
         /// <summary>
         /// Reads exactly count bytes; a peer that closes first gives a SocketException.
         /// </summary>
-        internal static byte[] CopyToolbox(Socket socket, int count)
+        internal static byte[] ReadBytes(Socket socket, int count)
         {
             var buffer = new byte[count];
             var received = 0;
@@ -73,7 +73,7 @@ namespace AIMAPI
         /// <summary>
         /// A port as two bytes, high byte first.
         /// </summary>
-        protected byte[] ConvertFormat(int port)
+        protected byte[] PortToBytes(int port)
         {
             return new[] {(byte) (port >> 8), (byte) port};
         }
@@ -81,7 +81,7 @@ namespace AIMAPI
         /// <summary>
         /// The four bytes of an IPv4 IPAddress.Address in address order: its lowest byte is the first.
         /// </summary>
-        protected byte[] ConvertFormat(long address)
+        protected byte[] AddressToBytes(long address)
         {
             return new[] {(byte) address, (byte) (address >> 8), (byte) (address >> 16), (byte) (address >> 24)};
         }

@@ -58,7 +58,7 @@ namespace AIMAPI.Classes.WebProxy
                 // The head is read a byte at a time, so any body stays in the socket for the relay.
                 var head = "";
                 while (!head.EndsWith("\r\n\r\n", StringComparison.Ordinal))
-                    head += (char) SocksHandler.CopyToolbox(client, 1)[0];
+                    head += (char) SocksHandler.ReadBytes(client, 1)[0];
                 var lines = head.Split(new[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
                 var request = lines[0].Split(' ');
                 var connect = request[0] == "CONNECT";
@@ -67,7 +67,7 @@ namespace AIMAPI.Classes.WebProxy
                 try
                 {
                     server.Connect(IPAddress.Loopback, _config.SocksPort);
-                    new Socks5Handler(server).BuildTemplate(target.DnsSafeHost, target.Port);
+                    new Socks5Handler(server).Negotiate(target.DnsSafeHost, target.Port);
                 }
                 catch (Exception)
                 {
