@@ -27,12 +27,12 @@ namespace AIMAPI
         /// Backing field for Password; the constructors default it to an empty string, so it is
         /// never null.
         /// </summary>
-        private string _name;
+        private string _password;
         /// <summary>
-        /// Backing field for _state, the CONNECT request built by BeginNegotiate and sent only
-        /// after authentication succeeds in OnAuthenticated.
+        /// Backing field for ConnectRequest, the CONNECT request built by BeginNegotiate and sent
+        /// only after authentication succeeds in OnAuthenticated.
         /// </summary>
-        private byte[] _byteData;
+        private byte[] _connectRequest;
 
     #endregion
 
@@ -201,7 +201,7 @@ namespace AIMAPI
             Callback = callback;
             // The request is built before connecting, so bad host or port arguments throw here
             // synchronously instead of reaching the callback.
-            _state = GetHostPortBytes(hostname, port);
+            ConnectRequest = GetHostPortBytes(hostname, port);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
             AsyncResult = new AsyncHandshakeResult();
@@ -212,7 +212,7 @@ namespace AIMAPI
             IPEndPoint relayEndPoint)
         {
             Callback = callback;
-            _state = GetEndPointBytes(destEP);
+            ConnectRequest = GetEndPointBytes(destEP);
             ServerSocket.BeginConnect(relayEndPoint, OnConnect, ServerSocket);
 
             AsyncResult = new AsyncHandshakeResult();
@@ -336,7 +336,7 @@ namespace AIMAPI
 
             try
             {
-                ServerSocket.BeginSend(_state, 0, _state.Length, SocketFlags.None, OnSent, ServerSocket);
+                ServerSocket.BeginSend(ConnectRequest, 0, ConnectRequest.Length, SocketFlags.None, OnSent, ServerSocket);
             }
             catch (Exception e1)
             {
@@ -470,17 +470,17 @@ namespace AIMAPI
 
         private string Password
         {
-            get => _name;
+            get => _password;
             set
             {
                 // Null is rejected here, which is why the shorter constructors pass "" rather than
                 // null.
                 if (value == null) throw new ArgumentNullException();
-                _name = value;
+                _password = value;
             }
         }
 
-        private byte[] _state { get => _byteData; set => _byteData = value; }
+        private byte[] ConnectRequest { get => _connectRequest; set => _connectRequest = value; }
 
     #endregion
     }
