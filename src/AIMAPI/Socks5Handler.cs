@@ -78,11 +78,11 @@ namespace AIMAPI
         {
             // Greeting: SOCKS version 5, two methods offered, 0 (no authentication) and 2
             // (username/password).
-            var sent = ServerSocket.Send(new byte[] {5, 2, 0, 2});
+            ServerSocket.Send(new byte[] {5, 2, 0, 2});
             var result = ReadBytes(2);
             // Byte 1 of the method reply is the method the proxy picked; 255 means it accepts
             // neither offered method.
-            if (result[1] == 255) throw new AIMAPI.Classes.WebProxy.ProxyException("SocksWebProxy server is not supporting API connection method.");
+            if (result[1] == 255) throw new ProxyException("SocksWebProxy server is not supporting API connection method.");
 
             AuthMethod dispatcher;
 
@@ -160,32 +160,32 @@ namespace AIMAPI
             // CONNECT request.
             Authenticate();
 
-            var sent = ServerSocket.Send(data);
+            ServerSocket.Send(data);
 
             // The first four reply bytes are version, reply code, reserved byte and address type.
-            var r1 = ReadBytes(4);
+            var reply = ReadBytes(4);
 
             // A nonzero reply code means the proxy refused the connect; the socket is closed and
             // the code goes into the ProxyException.
-            if (r1[1] != 0)
+            if (reply[1] != 0)
             {
                 ServerSocket.Close();
-                throw new AIMAPI.Classes.WebProxy.ProxyException(r1[1]);
+                throw new ProxyException(reply[1]);
             }
 
             // The bound-address tail is read only to empty it from the socket: IPv4 needs 4 + 2
             // bytes, a domain needs its length byte then length + 2, and IPv6 needs 16 + 2 = 18.
-            switch (r1[3])
+            switch (reply[3])
             {
                 case 1:
-                    r1 = ReadBytes(6);
+                    ReadBytes(6);
                     break;
                 case 3:
                     var length = ReadBytes(1)[0];
-                    r1 = ReadBytes(length + 2);
+                    ReadBytes(length + 2);
                     break;
                 case 4:
-                    r1 = ReadBytes(18);
+                    ReadBytes(18);
                     break;
                 default:
                     ServerSocket.Close();
@@ -349,7 +349,7 @@ namespace AIMAPI
         {
             try
             {
-                var sent = ServerSocket.EndSend(ar);
+                ServerSocket.EndSend(ar);
             }
             catch (Exception e)
             {
@@ -363,7 +363,7 @@ namespace AIMAPI
                 // for a domain reply is its length.
                 ReceiveBuffer = new byte[5];
                 BytesReceived = 0;
-                IAsyncResult result = ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length,
+                ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length,
                     SocketFlags.None, OnReceive, ServerSocket);
             }
             catch (Exception e)
@@ -410,7 +410,7 @@ namespace AIMAPI
         private void ProcessReply(byte[] result)
         {
             // A nonzero reply code means the proxy refused the connect, as in the blocking path.
-            if (result[1] != 0) throw new AIMAPI.Classes.WebProxy.ProxyException(result[1]);
+            if (result[1] != 0) throw new ProxyException(result[1]);
 
             // One address byte is already read: IPv4 needs 4 - 1 + 2 = 5 more bytes, a domain of
             // length result[4] needs result[4] + 2, and IPv6 needs 16 - 1 + 2 = 17.
@@ -430,7 +430,7 @@ namespace AIMAPI
             }
 
             BytesReceived = 0;
-            IAsyncResult r1 = ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, SocketFlags.None, OnReadLast,
+            ServerSocket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, SocketFlags.None, OnReadLast,
                 ServerSocket);
         }
 
@@ -457,7 +457,7 @@ namespace AIMAPI
                 }
                 else
                 {
-                    IAsyncResult result = ServerSocket.BeginReceive(ReceiveBuffer, BytesReceived, ReceiveBuffer.Length - BytesReceived,
+                    ServerSocket.BeginReceive(ReceiveBuffer, BytesReceived, ReceiveBuffer.Length - BytesReceived,
                         SocketFlags.None, OnReadLast, ServerSocket);
                 }
             }
