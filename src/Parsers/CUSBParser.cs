@@ -29,10 +29,10 @@ namespace AIMAPI.Classes.Parsers
                 if (_errorcode == String.Empty)
                 {
                     // cusbnaming must be non-null, because the container tag name is read from it.
-                    XmlNode ChannelNode = topNode.SelectSingleNode(cusbnaming.ContainerNode);
-                    if (ChannelNode != null)
+                    XmlNode containerNode = topNode.SelectSingleNode(cusbnaming.ContainerNode);
+                    if (containerNode != null)
                     {
-                        foreach (XmlNode node in ChannelNode)
+                        foreach (XmlNode node in containerNode)
                         {
                             CUSB cusb = new CUSB();
                             cusb.Xml = node.InnerXml;
