@@ -89,9 +89,9 @@ namespace AIMAPI.Classes.Parsers
                             // same name, a missing or non-numeric value becomes 0 rather than
                             // failing the parse.
                             dev.CountTransmitterChannels =
-                                (Str2Int(GetNode(_device, "count_transmitter_channels")));
+                                Str2Int(GetNode(_device, "count_transmitter_channels"));
                             dev.CountTransmitterPresets =
-                                (Str2Int(GetNode(_device, "count_transmitter_presets")));
+                                Str2Int(GetNode(_device, "count_transmitter_presets"));
                             dev.ConnectionExclusive = Str2Bool(GetNode(_device, "connection_exclusive"));
                             dev.ConnectionControl = GetNode(_device, "connection_control");
                             dev.ConnectionStartTime = GetNode(_device, "connection_starttime");
@@ -99,9 +99,9 @@ namespace AIMAPI.Classes.Parsers
                             dev.Username = GetNode(_device, "username");
                             dev.UserId = GetNode(_device, "userid");
                             dev.ChannelName = GetNode(_device, "channel_name");
-                            dev.CountReceiverGroups = (Str2Int(GetNode(_device, "count_receiver_groups")));
-                            dev.CountReceiverPresets = (Str2Int(GetNode(_device, "count_receiver_presets")));
-                            dev.CountUsers = (Str2Int(GetNode(_device, "count_users")));
+                            dev.CountReceiverGroups = Str2Int(GetNode(_device, "count_receiver_groups"));
+                            dev.CountReceiverPresets = Str2Int(GetNode(_device, "count_receiver_presets"));
+                            dev.CountUsers = Str2Int(GetNode(_device, "count_users"));
                             // This step must come after Type, Version and Variant are set, because
                             // DeviceInfo derives the model from those three values at
                             // construction.

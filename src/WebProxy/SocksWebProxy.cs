@@ -47,7 +47,7 @@ namespace AIMAPI.Classes.WebProxy
         {           
             // Without a configuration the default ports of ProxyConfig are used.
             Config = config ?? new ProxyConfig();
-            ProxyListener server = getAvailableServerWith(Config, allowBypass);            
+            getAvailableServerWith(Config, allowBypass);            
         }
 
         // Static object for thread safe locking so the only single proxy instance will be 
@@ -154,14 +154,12 @@ namespace AIMAPI.Classes.WebProxy
         {
             // Any active local TCP listener on SocksPort counts, whatever its address or owning
             // process.
-            bool retValue = 
+            return
                 IPGlobalProperties.GetIPGlobalProperties().
                     GetActiveTcpListeners().
                     Any( 
                         endpoints => endpoints.Port == Config.SocksPort
                     );
-            
-            return retValue;
         }
     }
 }
