@@ -1,5 +1,5 @@
 /*
- * Job J3: DeviceInfo's model and head rules, and the OEM renaming.
+ * DeviceInfo's model and head rules, and the OEM renaming.
  */
 using AIMAPI.Classes.Data;
 using AIMAPI.Classes.General;

@@ -1,5 +1,6 @@
 /*
- * Jobs J4, J5 and J6 through ChannelParser, PresetParser and CUSBParser, on PAGE replies.
+ * Channel, preset and CUSB pages through ChannelParser, PresetParser and CUSBParser, on PAGE
+ * replies.
  */
 using AIMAPI.Classes.Data;
 using AIMAPI.Classes.Parsers;

@@ -1,6 +1,6 @@
 /*
- * Jobs J1 and J2 through LoginParser and DeviceParser, on params replies; hidden values are built
- * with the ViewSet stand-in.
+ * Login and device-list replies through LoginParser and DeviceParser, on params replies; hidden
+ * values are built with the ViewSet stand-in.
  */
 using AIMAPI.Classes.Data;
 using AIMAPI.Classes.Parsers;

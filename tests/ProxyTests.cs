@@ -1,7 +1,8 @@
 /*
- * Job J7 against Debian's microsocks, which each test starts on a free loopback port and the class
- * ends: SocksWebProxy and its ProxyListener, and the Socks5Handler handshake beneath them. The
- * tests share one class, so they run one at a time over SocksWebProxy's static state.
+ * Sending HTTP through SOCKS5, against Debian's microsocks, which each test starts on a free
+ * loopback port and the class ends: SocksWebProxy and its ProxyListener, and the Socks5Handler
+ * handshake beneath them. The tests share one class, so they run one at a time over
+ * SocksWebProxy's static state.
  */
 using System;
 using System.Collections.Generic;
