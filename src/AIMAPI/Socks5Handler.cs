@@ -86,7 +86,7 @@ namespace AIMAPI
 
             AuthMethod dispatcher;
 
-            // Method 0 gets an AuthNone on the bare socket and method 2 gets a
+            // Method 0 gets an AuthNone on the bare socket and method 2 gets an
             // AuthUserPass carrying the stored user name and password; any other value does not
             // match the offer and throws.
             switch (result[1])
